@@ -1,0 +1,177 @@
+using System;
+
+namespace INIWrap {
+    public unsafe partial class INIparser {
+        private unsafe std.NativeIniDictionary* mainINI;
+
+        /// <summary>
+        /// Converts a managed string to a native string for the parser. The native object is
+        /// allocated with 28 bytes, and a null allocation gives a null result.
+        /// </summary>
+        private unsafe std.NativeString* ToChar(string s) {
+            sbyte* arg = (sbyte*)System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(s).ToPointer();
+
+            std.NativeString* p1 = (std.NativeString*)Module1.@new(28);
+            try {
+                // If the native constructor throws, the raw allocation is freed before the
+                // exception is rethrown.
+                return (p1 == null) ? null : Module1.privstring(p1, arg);
+            }
+            catch {
+                Module1.delete(p1);
+                throw;
+            }
+        }
+
+        public INIparser (string filename) {
+            // We open file
+            sbyte* arg = (sbyte*)System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(filename).ToPointer();
+            std.NativeString* p2 = (std.NativeString*)Module1.@new(28);
+            std.NativeString* fileopened;
+            try {
+                fileopened = (p2 == null) ? null : Module1.privstring(p2, arg);
+            }
+            catch {
+                Module1.delete(p2);
+                throw;
+            }
+            // The dictionary is built once from the file here, and every other member reads or
+            // changes this same instance.
+            mainINI = Module1.iniparser_new(Module1.privchar(fileopened));
+        }
+
+        public void Dump(string filename) {
+            // We open file
+            sbyte* arg = (sbyte*)System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(filename).ToPointer();
+            std.NativeString* p2 = (std.NativeString*)Module1.@new(28);
+            std.NativeString* filepath2;
+            try {
+                filepath2 = (p2 == null) ? null : Module1.privstring(p2, arg);
+            }
+            catch {
+                Module1.delete(p2);
+                throw;
+            }
+            // This converted path's result is not used. The write below uses a second conversion
+            // of the same file name.
+            Module1.privchar(filepath2);
+
+            std.NativeString* filepath3;
+            sbyte* arg2 = (sbyte*)System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(filename).ToPointer();
+            std.NativeString* p4 = (std.NativeString*)Module1.@new(28);
+            try {
+                filepath3 = (p4 == null) ? null : Module1.privstring(p4, arg2);
+            }
+            catch {
+                Module1.delete(p4);
+                throw;
+            }
+            Module1.iniparser_dump_ini(mainINI, Module1.privchar(filepath3));
+        }
+
+        /// <summary>
+        /// An empty value means read and a non-empty value means write. Keyinstance and instance
+        /// select one of four native overloads, and 0 means "no instance". A negative number
+        /// matches no branch and returns an empty string. Instances are cast to ushort, so values
+        /// above 65535 wrap.
+        /// </summary>
+        unsafe public string key(string keyname, int keyinstance, string section, int instance, string value) {
+            if (value == "")
+            {
+                if (keyinstance == 0)
+                {
+                    if (instance == 0)
+                    {
+                        //Value without key instance or keyname instance
+                        return new string(Module1.iniparser_getkey(mainINI, Module1.privchar(ToChar(keyname)), Module1.privchar(ToChar(section))));
+                    }
+                    else if (instance > 0)
+                    {
+                        //Value with instance
+                        return new string(Module1.iniparser_getkey(mainINI, Module1.privchar(ToChar(keyname)), Module1.privchar(ToChar(section)), (ushort)instance));
+                    }
+                }
+                else if (keyinstance > 0)
+                {
+                    if (instance == 0)
+                    {
+                        //Value with key instance
+                        return new string(Module1.iniparser_getkey(mainINI, Module1.privchar(ToChar(keyname)), (ushort)keyinstance, Module1.privchar(ToChar(section))));
+                    }
+                    else if (instance > 0)
+                    {
+                        //Value with key instance and keyname instance
+                        return new string(Module1.iniparser_getkey(mainINI, Module1.privchar(ToChar(keyname)), (ushort)keyinstance, Module1.privchar(ToChar(section)), (ushort)instance));
+                    }
+                }
+            }
+            else if (value != "")
+            {
+                if (keyinstance == 0)
+                {
+                    if (instance == 0)
+                    {
+                        //Set value without key instance or keyname instance
+                        Module1.iniparser_setkey(mainINI, Module1.privchar(ToChar(keyname)), Module1.privchar(ToChar(section)), Module1.privchar(ToChar(value)));
+                    }
+                    else if (instance > 0)
+                    {
+                        //Set value with instance
+                        Module1.iniparser_setkey(mainINI, Module1.privchar(ToChar(keyname)), Module1.privchar(ToChar(section)), (ushort)instance, Module1.privchar(ToChar(value)));
+                    }
+                }
+                else if (keyinstance > 0)
+                {
+                    if (instance == 0)
+                    {
+                        //Set value with key instance
+                        Module1.iniparser_setkey(mainINI, Module1.privchar(ToChar(keyname)), (ushort)keyinstance, Module1.privchar(ToChar(section)), Module1.privchar(ToChar(value)));
+                    }
+                    else if (instance > 0)
+                    {
+                        //Set value with key instance and keyname instance
+                        Module1.iniparser_setkey(mainINI, Module1.privchar(ToChar(keyname)), (ushort)keyinstance, Module1.privchar(ToChar(section)), (ushort)instance, Module1.privchar(ToChar(value)));
+                    }
+                }
+            }
+
+
+             // Writes, and reads with unmatched arguments, end here and return an empty string.
+             return "";
+        }
+
+        //Return number of sections.
+        public ushort Count {
+            get {
+                std.NativeIniDictionary* a = mainINI;
+                // Reads two int fields of the native dictionary at byte offsets 4 and 8; this
+                // depends on that struct's layout and 32-bit pointers, so a layout or platform
+                // change breaks it silently.
+                uint sectionsNum = (uint)(*(int*)((byte*)a + 4));
+                int length;
+                // A zero first field means no section storage exists, so the count is 0 without
+                // reading the second field.
+                if (sectionsNum == 0)
+                    length = 0;
+                else
+                    length = (*(int*)((byte*)a + 8) - (int)sectionsNum) >> 2;
+                // The result is truncated to ushort, so counts above 65535 wrap.
+                return (ushort)length;
+            }
+        }
+
+        unsafe public Int32 SectionNum(string section) {
+            return Module1.iniparser_secnum(mainINI, Module1.privchar(ToChar(section)));
+        }
+
+        unsafe public Int32 SectionPin(string section, int instance) {
+            // The instance is narrowed to ushort before it is passed to the native lookup.
+            return Module1.iniparser_secpin(mainINI, Module1.privchar(ToChar(section)), (ushort)instance);
+        }
+
+        unsafe public string SecString(int number) {
+            return new string(Module1.privchar(privsec(mainINI, number)));
+        }
+
+    }
+}
