@@ -1,26 +1,42 @@
 using System;
+using System.Collections.Generic;
 
 namespace INIWrap {
     public unsafe partial class INIparser {
         private unsafe std.NativeIniDictionary* mainINI;
+        // The native strings made for this call, which Free releases.
+        private List<IntPtr> made = new List<IntPtr>();
 
         /// <summary>
         /// Converts a managed string to a native string for the parser. The native object is
-        /// allocated with 28 bytes, and a null allocation gives a null result.
+        /// allocated with 28 bytes, and a null allocation gives a null result. Free releases it.
         /// </summary>
         private unsafe std.NativeString* ToChar(string s) {
             sbyte* arg = (sbyte*)System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(s).ToPointer();
 
             std.NativeString* p1 = (std.NativeString*)Module1.@new(28);
+            made.Add((IntPtr)p1);
             try {
                 // If the native constructor throws, the raw allocation is freed before the
                 // exception is rethrown.
                 return (p1 == null) ? null : Module1.privstring(p1, arg);
             }
             catch {
+                made.Remove((IntPtr)p1);
                 Module1.delete(p1);
                 throw;
             }
+            finally {
+                Module1.delete(arg);
+            }
+        }
+
+        // Frees the native strings made for this call and hands on its result.
+        private T Free<T>(T result) {
+            foreach (IntPtr p in made)
+                Module1.privfree((std.NativeString*)p);
+            made.Clear();
+            return result;
         }
 
         public INIparser (string filename) {
@@ -35,9 +51,15 @@ namespace INIWrap {
                 Module1.delete(p2);
                 throw;
             }
+            Module1.delete(arg);
             // The dictionary is built once from the file here, and every other member reads or
             // changes this same instance.
-            mainINI = Module1.iniparser_new(Module1.privchar(fileopened));
+            try {
+                mainINI = Module1.iniparser_new(Module1.privchar(fileopened));
+            }
+            finally {
+                Module1.privfree(fileopened);
+            }
         }
 
         public void Dump(string filename) {
@@ -52,9 +74,11 @@ namespace INIWrap {
                 Module1.delete(p2);
                 throw;
             }
+            Module1.delete(arg);
             // This converted path's result is not used. The write below uses a second conversion
             // of the same file name.
             Module1.privchar(filepath2);
+            Module1.privfree(filepath2);
 
             std.NativeString* filepath3;
             sbyte* arg2 = (sbyte*)System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(filename).ToPointer();
@@ -66,7 +90,13 @@ namespace INIWrap {
                 Module1.delete(p4);
                 throw;
             }
-            Module1.iniparser_dump_ini(mainINI, Module1.privchar(filepath3));
+            Module1.delete(arg2);
+            try {
+                Module1.iniparser_dump_ini(mainINI, Module1.privchar(filepath3));
+            }
+            finally {
+                Module1.privfree(filepath3);
+            }
         }
 
         /// <summary>
@@ -83,12 +113,12 @@ namespace INIWrap {
                     if (instance == 0)
                     {
                         //Value without key instance or keyname instance
-                        return new string(Module1.iniparser_getkey(mainINI, Module1.privchar(ToChar(keyname)), Module1.privchar(ToChar(section))));
+                        return Free(new string(Module1.iniparser_getkey(mainINI, Module1.privchar(ToChar(keyname)), Module1.privchar(ToChar(section)))));
                     }
                     else if (instance > 0)
                     {
                         //Value with instance
-                        return new string(Module1.iniparser_getkey(mainINI, Module1.privchar(ToChar(keyname)), Module1.privchar(ToChar(section)), (ushort)instance));
+                        return Free(new string(Module1.iniparser_getkey(mainINI, Module1.privchar(ToChar(keyname)), Module1.privchar(ToChar(section)), (ushort)instance)));
                     }
                 }
                 else if (keyinstance > 0)
@@ -96,12 +126,12 @@ namespace INIWrap {
                     if (instance == 0)
                     {
                         //Value with key instance
-                        return new string(Module1.iniparser_getkey(mainINI, Module1.privchar(ToChar(keyname)), (ushort)keyinstance, Module1.privchar(ToChar(section))));
+                        return Free(new string(Module1.iniparser_getkey(mainINI, Module1.privchar(ToChar(keyname)), (ushort)keyinstance, Module1.privchar(ToChar(section)))));
                     }
                     else if (instance > 0)
                     {
                         //Value with key instance and keyname instance
-                        return new string(Module1.iniparser_getkey(mainINI, Module1.privchar(ToChar(keyname)), (ushort)keyinstance, Module1.privchar(ToChar(section)), (ushort)instance));
+                        return Free(new string(Module1.iniparser_getkey(mainINI, Module1.privchar(ToChar(keyname)), (ushort)keyinstance, Module1.privchar(ToChar(section)), (ushort)instance)));
                     }
                 }
             }
@@ -137,7 +167,7 @@ namespace INIWrap {
 
 
              // Writes, and reads with unmatched arguments, end here and return an empty string.
-             return "";
+             return Free("");
         }
 
         //Return number of sections.
@@ -161,16 +191,16 @@ namespace INIWrap {
         }
 
         unsafe public Int32 SectionNum(string section) {
-            return Module1.iniparser_secnum(mainINI, Module1.privchar(ToChar(section)));
+            return Free(Module1.iniparser_secnum(mainINI, Module1.privchar(ToChar(section))));
         }
 
         unsafe public Int32 SectionPin(string section, int instance) {
             // The instance is narrowed to ushort before it is passed to the native lookup.
-            return Module1.iniparser_secpin(mainINI, Module1.privchar(ToChar(section)), (ushort)instance);
+            return Free(Module1.iniparser_secpin(mainINI, Module1.privchar(ToChar(section)), (ushort)instance));
         }
 
         unsafe public string SecString(int number) {
-            return new string(Module1.privchar(privsec(mainINI, number)));
+            return Free(new string(Module1.privchar(privsec(mainINI, number))));
         }
 
     }

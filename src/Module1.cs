@@ -18,7 +18,7 @@ namespace std {
 }
 
 namespace INIWrap {
-    // The native half of the INI dictionary that INIparser wraps.
+    // The native INI dictionary that INIparser wraps.
     public static unsafe class Module1 {
         internal class Section {
             public string name;
@@ -49,6 +49,13 @@ namespace INIWrap {
             p->text = (sbyte*)@new(length + 1);
             System.Buffer.MemoryCopy(s, p->text, length + 1, length + 1);
             return p;
+        }
+
+        // Frees a native string and its text.
+        public static void privfree(std.NativeString* p) {
+            if (p != null)
+                delete(p->text);
+            delete(p);
         }
 
         public static sbyte* privchar(std.NativeString* p) {
@@ -134,6 +141,9 @@ namespace INIWrap {
             return iniparser_getkey(d, key, keyinstance, section, 1);
         }
 
+        // The value getkey returned last, freed at its next call.
+        private static sbyte* lastValue;
+
         // The value's C string, or null where that section instance or key instance is absent.
         public static sbyte* iniparser_getkey(std.NativeIniDictionary* d, sbyte* key, ushort keyinstance, sbyte* section, ushort instance) {
             int pin = iniparser_secpin(d, section, instance);
@@ -141,7 +151,8 @@ namespace INIWrap {
                 return null;
             Section found = dictionaries[d->index][pin];
             int entry = Pin(found.keys, new string(key), keyinstance);
-            return (entry < 0) ? null : Ansi(found.values[entry]);
+            delete(lastValue);
+            return lastValue = (entry < 0) ? null : Ansi(found.values[entry]);
         }
 
         public static void iniparser_setkey(std.NativeIniDictionary* d, sbyte* key, sbyte* section, sbyte* value) {

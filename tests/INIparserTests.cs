@@ -17,6 +17,7 @@ public class INIparserTests {
     public void OpenParsesSectionsKeysAndComments() {
         INIparser ini = Open(Sample, out _);
         Assert.Equal(4, ini.Count);
+        Assert.Equal(0, Open("", out _).Count);
         Assert.Equal("0", ini.key("top", 0, "", 0, ""));
         Assert.Equal("y=z", ini.key("x", 0, "a", 0, ""));
         Assert.Equal("", ini.key("; note", 0, "", 0, ""));
@@ -65,11 +66,6 @@ public class INIparserTests {
         Assert.Equal("2", again.key("k", 2, "a", 0, ""));
         Assert.Equal("changed", again.key("k", 0, "b", 0, ""));
         Assert.Equal("4", again.key("k", 0, "a", 2, ""));
-    }
-
-    [Fact]
-    public void CountIsZeroForAnEmptyFile() {
-        Assert.Equal(0, Open("", out _).Count);
     }
 
     [Fact]
