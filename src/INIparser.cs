@@ -173,18 +173,14 @@ namespace INIWrap {
         //Return number of sections.
         public ushort Count {
             get {
-                std.NativeIniDictionary* a = mainINI;
-                // Reads two int fields of the native dictionary at byte offsets 4 and 8; this
-                // depends on that struct's layout and 32-bit pointers, so a layout or platform
-                // change breaks it silently.
-                uint sectionsNum = (uint)(*(int*)((byte*)a + 4));
+                int begin = mainINI->begin;
                 int length;
                 // A zero first field means no section storage exists, so the count is 0 without
                 // reading the second field.
-                if (sectionsNum == 0)
+                if (begin == 0)
                     length = 0;
                 else
-                    length = (*(int*)((byte*)a + 8) - (int)sectionsNum) >> 2;
+                    length = (mainINI->end - begin) >> 2;
                 // The result is truncated to ushort, so counts above 65535 wrap.
                 return (ushort)length;
             }

@@ -9,7 +9,7 @@ namespace std {
     }
 
     // A native dictionary: the index of its sections in Module1, then the begin and end of its
-    // section table, 4 bytes a section, which INIparser.Count reads at offsets 4 and 8.
+    // section table, 4 bytes a section, which INIparser.Count reads.
     public struct NativeIniDictionary {
         public int index;
         public int begin;
